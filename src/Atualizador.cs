@@ -557,9 +557,9 @@ namespace AtualizadorBribeNex
         {
             if (!Directory.Exists(diretorio)) throw new ArgumentException("Caminho não encontrado: " + diretorio);
 
-            // Only the files directly inside the directory are listed here. Subfolders are not
-            // walked.
-            string[] arquivos = Directory.GetFiles(diretorio);
+            // Every file of the directory and of its subfolders is listed, so the zip holds the
+            // whole application.
+            string[] arquivos = Directory.GetFiles(diretorio, "*", SearchOption.AllDirectories);
             using (ZipOutputStream saida = new ZipOutputStream(File.Create(arquivoZipDestino)))
             {
                 // Level 9 is the highest compression level SharpZipLib offers.
@@ -568,7 +568,8 @@ namespace AtualizadorBribeNex
 
                 foreach (string nome in arquivos)
                 {
-                    ZipEntry entrada = new ZipEntry(Path.GetFileName(nome));
+                    // The entry is named by the path relative to the directory, with "/" separators.
+                    ZipEntry entrada = new ZipEntry(ZipEntry.CleanName(nome.Substring(diretorio.Length)));
                     entrada.DateTime = DateTime.Now;
 
                     saida.PutNextEntry(entrada);

@@ -42,6 +42,11 @@ namespace AtualizadorBribeNex.Tests
             foreach (string arquivo in Directory.GetFiles(pastas.Aplicacao, "*", SearchOption.AllDirectories))
                 Assert.Equal((FileAttributes)0, File.GetAttributes(arquivo) & FileAttributes.ReadOnly);
             Assert.Equal("Fim da atualização.", mensagens[mensagens.Count - 1]);
+
+            string backup = Assert.Single(Directory.GetFiles(pastas.Trabalho, "backup_bribenex_*.zip"));
+            using (ZipFile zip = new ZipFile(backup))
+            using (StreamReader leitor = new StreamReader(zip.GetInputStream(zip.GetEntry("sub/antigo.dll"))))
+                Assert.Equal("dll antiga", leitor.ReadToEnd());
         }
 
         [Fact]
