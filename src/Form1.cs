@@ -190,6 +190,7 @@ namespace AtualizadorBribeNex
 			this.btnSalvarLog.Size = new System.Drawing.Size(72, 24);
 			this.btnSalvarLog.TabIndex = 25;
 			this.btnSalvarLog.Text = "Salvar Log";
+			this.btnSalvarLog.Click += new System.EventHandler(this.btnSalvarLog_Click);
 			// 
 			// cpoIgnorarBackupBanco
 			// 
@@ -507,11 +508,24 @@ namespace AtualizadorBribeNex
 			{
 				// On failure the stack trace goes into the log and the exception is rethrown to
 				// Application_ThreadException, which shows a message box. The log file below is
-				// then never written, so a failed run is kept only on screen.
+				// then not written; "Salvar Log" saves what is on screen.
 				this.cpoLog.Text += "\r\n" + exc.ToString();
 				throw;
 			}
 
+			this.SalvarLog();
+		}
+
+		private void btnSalvarLog_Click(object sender, System.EventArgs e)
+		{
+			this.SalvarLog();
+		}
+
+		/// <summary>
+		/// Grava o texto do log na pasta de trabalho
+		/// </summary>
+		private void SalvarLog()
+		{
 			// Ticks in the name give each run its own file in the working folder instead of
 			// overwriting an earlier log.
 			string arquivoLog = "log_atualizacao_bribenex_"+System.DateTime.Now.Ticks+".txt";
@@ -526,10 +540,22 @@ namespace AtualizadorBribeNex
 
 		private void cpoDiretorioTrabalho_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			// The working folder holds the zips and the script, and receives the backups and the log.
+			if(!System.IO.Directory.Exists(this.cpoDiretorioTrabalho.Text))
+			{
+				MessageBox.Show(this, "O diretório de trabalho não existe: " + this.cpoDiretorioTrabalho.Text, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				e.Cancel = true;
+			}
 		}
 
 		private void cpoDiretorioBribeNex_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			// The application folder may not exist yet: Atualizar creates it.
+			if(this.cpoDiretorioBribeNex.Text.Equals(string.Empty))
+			{
+				MessageBox.Show(this, "Informe o diretório da aplicação.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				e.Cancel = true;
+			}
 		}
 
 		private void MostrarMensagem(string msg, bool substituir)
