@@ -50,6 +50,21 @@ namespace AtualizadorBribeNex.Tests
         }
 
         [Fact]
+        public void PrimeiraInstalacaoCriaAPastaDaAplicacaoComOsArquivosDaVersao()
+        {
+            pastas.MontarAplicacaoEVersao();
+            Directory.Delete(pastas.Aplicacao, true);
+
+            pastas.NovoAtualizador(true, true, true).Atualizar(Registrar);
+
+            Assert.Equal("default da versao", Ler("default.htm"));
+            Assert.Equal("config da versao", Ler("bin/config/_App.config"));
+            Assert.Equal("modelo da versao", Ler("BIN/MODELOSIMPRESSAO/modelo.xml"));
+            Assert.Contains("O backup da aplicação foi ignorado.", mensagens);
+            Assert.Equal("Fim da atualização.", mensagens[mensagens.Count - 1]);
+        }
+
+        [Fact]
         public void ZipAusenteInterrompeAtualizacao()
         {
             ArgumentException erro = Assert.Throws<ArgumentException>(() => pastas.NovoAtualizador(true, true, true).Atualizar(Registrar));
