@@ -78,7 +78,11 @@ namespace SqlServerSubstituto
                         if (tipo == PACOTE_LOGIN7)
                             banco = Entrar(dados, escritor);
                         else if (tipo == PACOTE_LOTE_SQL)
-                            Executar(banco, Encoding.Unicode.GetString(dados, BitConverter.ToInt32(dados, 0), dados.Length - BitConverter.ToInt32(dados, 0)), new Dictionary<string, string>());
+                        {
+                            // O texto do lote vem em UTF-16 depois de ALL_HEADERS, cujo tamanho está nos 4 primeiros bytes.
+                            int inicio = BitConverter.ToInt32(dados, 0);
+                            Executar(banco, Encoding.Unicode.GetString(dados, inicio, dados.Length - inicio), new Dictionary<string, string>());
+                        }
                         else if (tipo == PACOTE_RPC)
                             ExecutarRpc(banco, dados);
                         else
@@ -191,28 +195,26 @@ namespace SqlServerSubstituto
             string nomeBanco = Encoding.Unicode.GetString(login, BitConverter.ToUInt16(login, 68), BitConverter.ToUInt16(login, 70) * 2);
             SqliteConnection banco = Abrir(nomeBanco);
 
-            MemoryStream corpo = new MemoryStream();
-            BinaryWriter token = new BinaryWriter(corpo);
-            token.Write((byte)1);
-            EscreverTexto(token, nomeBanco, false);
-            EscreverTexto(token, "master", false);
-            EscreverToken(escritor, TOKEN_ENVCHANGE, corpo);
-
-            corpo = new MemoryStream();
-            token = new BinaryWriter(corpo);
-            token.Write((byte)7);
-            token.Write((byte)COLACAO.Length);
-            token.Write(COLACAO);
-            token.Write((byte)0);
-            EscreverToken(escritor, TOKEN_ENVCHANGE, corpo);
-
-            corpo = new MemoryStream();
-            token = new BinaryWriter(corpo);
-            token.Write((byte)1);
-            token.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-            EscreverTexto(token, "Microsoft SQL Server", false);
-            token.Write(new byte[] { 11, 0, 0, 0 });
-            EscreverToken(escritor, TOKEN_LOGINACK, corpo);
+            EscreverToken(escritor, TOKEN_ENVCHANGE, token =>
+            {
+                token.Write((byte)1);
+                EscreverTexto(token, nomeBanco, false);
+                EscreverTexto(token, "master", false);
+            });
+            EscreverToken(escritor, TOKEN_ENVCHANGE, token =>
+            {
+                token.Write((byte)7);
+                token.Write((byte)COLACAO.Length);
+                token.Write(COLACAO);
+                token.Write((byte)0);
+            });
+            EscreverToken(escritor, TOKEN_LOGINACK, token =>
+            {
+                token.Write((byte)1);
+                token.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
+                EscreverTexto(token, "Microsoft SQL Server", false);
+                token.Write(new byte[] { 11, 0, 0, 0 });
+            });
             return banco;
         }
 
@@ -259,8 +261,11 @@ namespace SqlServerSubstituto
                     int tamanho = BitConverter.ToUInt16(dados, pos);
                     nulo = tamanho == 0xFFFF;
                     pos += 2;
-                    if (!nulo) valor.Write(dados, pos, tamanho);
-                    if (!nulo) pos += tamanho;
+                    if (!nulo)
+                    {
+                        valor.Write(dados, pos, tamanho);
+                        pos += tamanho;
+                    }
                 }
                 string texto = nulo ? null : Encoding.Unicode.GetString(valor.ToArray());
                 valores.Add(texto);
@@ -293,16 +298,16 @@ namespace SqlServerSubstituto
 
         private static void EscreverErro(BinaryWriter escritor, int numero, string mensagem)
         {
-            MemoryStream corpo = new MemoryStream();
-            BinaryWriter token = new BinaryWriter(corpo);
-            token.Write(numero);
-            token.Write((byte)1);
-            token.Write((byte)16);
-            EscreverTexto(token, mensagem, true);
-            EscreverTexto(token, "(local)", false);
-            EscreverTexto(token, string.Empty, false);
-            token.Write(1);
-            EscreverToken(escritor, TOKEN_ERRO, corpo);
+            EscreverToken(escritor, TOKEN_ERRO, token =>
+            {
+                token.Write(numero);
+                token.Write((byte)1);
+                token.Write((byte)16);
+                EscreverTexto(token, mensagem, true);
+                EscreverTexto(token, "(local)", false);
+                EscreverTexto(token, string.Empty, false);
+                token.Write(1);
+            });
         }
 
         /// <summary>
@@ -314,8 +319,13 @@ namespace SqlServerSubstituto
             escritor.Write(Encoding.Unicode.GetBytes(texto));
         }
 
-        private static void EscreverToken(BinaryWriter escritor, byte token, MemoryStream corpo)
+        /// <summary>
+        /// Escreve um token com o tamanho do corpo em 2 bytes antes dele
+        /// </summary>
+        private static void EscreverToken(BinaryWriter escritor, byte token, Action<BinaryWriter> escreverCorpo)
         {
+            MemoryStream corpo = new MemoryStream();
+            escreverCorpo(new BinaryWriter(corpo));
             escritor.Write(token);
             escritor.Write((ushort)corpo.Length);
             corpo.WriteTo(escritor.BaseStream);
