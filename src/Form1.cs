@@ -500,6 +500,8 @@ namespace AtualizadorBribeNex
 														cpoIgnorarArquivoScript.Checked, cpoIgnorarArquivoVersao.Checked, cpoIgnorarBackupAplicacao.Checked, cpoIgnorarBackupBanco.Checked);
 			// The log tab is shown before the update starts so progress is visible while it runs.
 			this.tabControl1.SelectedTab = this.tabLog;
+			// MostrarMensagem pumps messages, so the button stays off until this run ends.
+			this.button1.Enabled = false;
 			try
 			{
 				atualizador.Atualizar(mensageiro);
@@ -511,6 +513,10 @@ namespace AtualizadorBribeNex
 				// then not written; "Salvar Log" saves what is on screen.
 				this.cpoLog.Text += "\r\n" + exc.ToString();
 				throw;
+			}
+			finally
+			{
+				this.button1.Enabled = true;
 			}
 
 			this.SalvarLog();

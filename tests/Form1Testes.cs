@@ -28,8 +28,14 @@ namespace AtualizadorBribeNex.Tests
             Controle<CheckBox>("cpoIgnorarArquivoScript").Checked = true;
             Controle<CheckBox>("cpoIgnorarBackupBanco").Checked = true;
             janela.Show();
+            Button botao = Controle<Button>("button1");
+            bool habilitadoDuranteAAtualizacao = false;
+            Controle<TextBox>("cpoLog").TextChanged += delegate { habilitadoDuranteAAtualizacao |= botao.Enabled; };
 
-            Controle<Button>("button1").PerformClick();
+            botao.PerformClick();
+
+            Assert.False(habilitadoDuranteAAtualizacao);
+            Assert.True(botao.Enabled);
 
             string log = Controle<TextBox>("cpoLog").Text;
             Assert.Contains("Fim da atualização.", log);
