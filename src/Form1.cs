@@ -570,9 +570,12 @@ namespace AtualizadorBribeNex
 			{
 				// A replacing message cuts the log from the last place ultimaMsg appears to the
 				// end, so it overwrites the previous replacing message instead of stacking below
-				// it.
-				int posicaoInicio = this.cpoLog.Text.LastIndexOf(this.ultimaMsg);
-				this.cpoLog.Text = this.cpoLog.Text.Remove(posicaoInicio, this.cpoLog.Text.Length-posicaoInicio);
+				// it. After a non-replacing message ultimaMsg is empty and nothing is cut.
+				if(!this.ultimaMsg.Equals(string.Empty))
+				{
+					int posicaoInicio = this.cpoLog.Text.LastIndexOf(this.ultimaMsg);
+					this.cpoLog.Text = this.cpoLog.Text.Remove(posicaoInicio, this.cpoLog.Text.Length-posicaoInicio);
+				}
 				// Only replacing messages are remembered, so a run of them keeps overwriting one
 				// line.
 				this.ultimaMsg = msg;
