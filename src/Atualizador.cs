@@ -98,7 +98,7 @@ namespace AtualizadorBribeNex
             this.arquivoImagemFundo = Path.Combine(diretorioAplicacao, Path.Combine(SUBDIRETORIO_IMAGEM_FUNDO, NOME_IMAGEM_FUNDO));
             // The quality template sits directly in the application root, not in a subfolder.
             this.arquivoDocQualidade = Path.Combine(diretorioAplicacao, NOME_MODELO_DOC_QUALIDADE);
-            this.arquivoPatch = Path.Combine(diretorioTrabalho, arquivoPatch); ;
+            this.arquivoPatch = Path.Combine(diretorioTrabalho, arquivoPatch);
             this.arquivoScript = Path.Combine(diretorioTrabalho, arquivoScript);
             this.arquivoVersao = Path.Combine(diretorioTrabalho, arquivoVersao);
 
@@ -218,7 +218,7 @@ namespace AtualizadorBribeNex
                 // separators. For "...\BIN\MODELOSIMPRESSAO" the parent is "...\BIN", which leaves
                 // "MODELOSIMPRESSAO". The backup therefore lands at
                 // diretorioTrabalho\MODELOSIMPRESSAO.
-                string subDiretorio = this.diretorioXMLConfiguracao.Replace(((DirectoryInfo)Directory.GetParent(this.diretorioXMLConfiguracao)).FullName, string.Empty).Replace(@"\", string.Empty);
+                string subDiretorio = this.diretorioXMLConfiguracao.Replace(Directory.GetParent(this.diretorioXMLConfiguracao).FullName, string.Empty).Replace(@"\", string.Empty);
                 string destinoBackup = Path.Combine(this.diretorioTrabalho, subDiretorio);
 
                 //Remove o diretório de destino, caso exista
@@ -227,7 +227,7 @@ namespace AtualizadorBribeNex
                 // The folder is moved rather than copied because the whole application directory
                 // is emptied further down. While the move is in effect, the working directory
                 // holds the only copy of these templates.
-                Directory.Move(this.diretorioXMLConfiguracao, (destinoBackup));
+                Directory.Move(this.diretorioXMLConfiguracao, destinoBackup);
                 dlgMensageiro("Backup do XML de configuração com sucesso em: " + destinoBackup, false);
                 backupDiretorioXMLConfiguracao = destinoBackup;
             }
@@ -322,7 +322,7 @@ namespace AtualizadorBribeNex
 
                 // This needs the parent BIN folder to exist. The new version supplies it, or the
                 // CreateDirectory call above makes it.
-                Directory.Move(backupDiretorioXMLConfiguracao, (this.diretorioXMLConfiguracao));
+                Directory.Move(backupDiretorioXMLConfiguracao, this.diretorioXMLConfiguracao);
                 dlgMensageiro("Arquivos restaurados.", false);
             }
 
