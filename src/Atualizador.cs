@@ -429,11 +429,11 @@ namespace AtualizadorBribeNex
                 {
                     // For a directory entry the file name is empty. In that case only the folder
                     // is created and no file is written.
-                    string name = Path.GetDirectoryName(entry.Name);
+                    string nomeDiretorio = Path.GetDirectoryName(entry.Name);
                     string nomeArquivo = Path.GetFileName(entry.Name);
 
                     string caminhoEntrada = Path.GetFullPath(Path.Combine(diretorioDestino, entry.Name));
-                    string caminhoDiretorio = Path.GetFullPath(Path.Combine(diretorioDestino, name));
+                    string caminhoDiretorio = Path.GetFullPath(Path.Combine(diretorioDestino, nomeDiretorio));
                     // Rejects any entry whose full path would fall outside the destination, such
                     // as a name containing "..\". The base carries a trailing separator, so
                     // "C:\trab2" is not accepted as lying inside "C:\trab". The directory part
